@@ -137,6 +137,8 @@ namespace AppStoreReporter {
             s = s.ToLower();
             if (s.StartsWith("http://"))
                 s = s.Remove(0, 7);
+            else if (s.StartsWith("https://"))
+                s = s.Remove(0, 8);
             if (s.IndexOf('/') > -1)
                 return s.Substring(0, s.IndexOf('/'));
             else
@@ -264,9 +266,9 @@ namespace AppStoreReporter {
         /// <param name="filePath">解压文件</param>
         public static void Decompress(string zipPath, string filePath) {
             FileStream zipStream = File.OpenRead(zipPath);
-            // The directory is found by removing the file name text from the path. The directory
-            // is created if it does not exist.
-            string dirPath = filePath.Replace(Path.GetFileName(filePath), "");
+            // The directory is that of the full path, so a bare file name is written to the
+            // current directory. The directory is created if it does not exist.
+            string dirPath = Path.GetDirectoryName(Path.GetFullPath(filePath));
             if (!Directory.Exists(dirPath))
                 Directory.CreateDirectory(dirPath);
             FileStream outStream = File.Create(filePath);
