@@ -10,6 +10,7 @@ using Mono.Data.Sqlite;
 namespace Lephone.Data.Definition {
     public abstract class DbObjectModel<T> where T : DbObjectModel<T> {
         private static readonly PropertyInfo[] columns = typeof(T).GetProperties(BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly);
+        private static readonly string[] names = Array.ConvertAll(columns, p => p.Name);
         private static readonly Type implementation = Implement();
 
         /// <summary>
@@ -27,7 +28,6 @@ namespace Lephone.Data.Definition {
         public void Save() {
             using (SqliteConnection conn = Open()) {
                 SqliteCommand cmd = conn.CreateCommand();
-                string[] names = Array.ConvertAll(columns, p => p.Name);
                 if (Id == 0)
                     cmd.CommandText = string.Format("INSERT INTO [{0}] ([{1}]) VALUES (@{2}); SELECT last_insert_rowid()",
                         typeof(T).Name, string.Join("], [", names), string.Join(", @", names));
@@ -69,7 +69,7 @@ namespace Lephone.Data.Definition {
             SqliteConnection conn = DbEntry.Open();
             SqliteCommand cmd = conn.CreateCommand();
             cmd.CommandText = string.Format("CREATE TABLE IF NOT EXISTS [{0}] (Id INTEGER PRIMARY KEY, [{1}])",
-                typeof(T).Name, string.Join("], [", Array.ConvertAll(columns, p => p.Name)));
+                typeof(T).Name, string.Join("], [", names));
             cmd.ExecuteNonQuery();
             return conn;
         }
