@@ -68,10 +68,10 @@ namespace AppStoreReporter {
             // The page itself may declare a charset that differs from the header. The text is then
             // turned back into bytes with the first encoding and read again with the declared one.
             // This only recovers the page if the first decoding kept every byte.
-            string charset1 = getContentTypeCharSet(respContent);
-            if (!string.IsNullOrEmpty(charset1) && respEncode.BodyName != charset1) {
+            string pageCharset = getContentTypeCharSet(respContent);
+            if (!string.IsNullOrEmpty(pageCharset) && respEncode.BodyName != pageCharset) {
                 byte[] bytes = respEncode.GetBytes(respContent);
-                respContent = Encoding.GetEncoding(charset1).GetString(bytes);
+                respContent = Encoding.GetEncoding(pageCharset).GetString(bytes);
             }
 
             sr.Close();
