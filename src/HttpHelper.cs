@@ -121,8 +121,7 @@ namespace AppStoreReporter {
                 else
                     result += HttpUtility.UrlEncode(url[i].ToString(), encode);
             }
-            result = HttpUtility.HtmlDecode(result);
-            return result;
+            return HttpUtility.HtmlDecode(result);
         }
 
         private static string getUserAgent(UserAgent agent) {
@@ -225,8 +224,7 @@ namespace AppStoreReporter {
                 } else if (!string.IsNullOrEmpty(resp.Headers["Location"])) {
                     fileName = resp.Headers["Location"];
                 } else if (!string.IsNullOrEmpty(resp.Headers["Content-Disposition"])) {
-                    string content = resp.Headers["Content-Disposition"].ToString();
-                    fileName = reg.Match(content).Groups["file"].Value;
+                    fileName = reg.Match(resp.Headers["Content-Disposition"]).Groups["file"].Value;
                 } else {
                     fileName = url;
                 }
@@ -240,7 +238,6 @@ namespace AppStoreReporter {
             #endregion
 
             Stream istm = resp.GetResponseStream();
-            StreamReader sr = new StreamReader(istm);
             // filePath is joined by plain concatenation, so it must end with a separator. An
             // existing file of that name is overwritten.
             Stream writer = new FileStream(filePath + fileName, FileMode.Create, FileAccess.Write);
